@@ -79,7 +79,7 @@ class Program {
 		return g;
 	}
 
-	static GameManager scene(int port, out Text text, out UnitPlayer tank){
+	internal static GameManager scene(int port, out Text text, out UnitPlayer tank){
 		List<Transform> points = new List<Transform>();
 		foreach(Vector3 p in new[] { new Vector3(-15, 0, -15), new Vector3(15, 0, -15), new Vector3(15, 0, 15), new Vector3(-15, 0, 15) }){
 			GameObject g = new GameObject("Point");

@@ -69,7 +69,7 @@ namespace RFNEet {
 		StreamWriter writer;
 
 		internal RemoteApier(string host, int port) {
-			TcpClient client = new TcpClient(host, port);
+			TcpClient client = new TcpClient(host, port) { NoDelay = true };
 			StreamReader reader = new StreamReader(client.GetStream());
 			writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
 			JObject hello = JObject.Parse(reader.ReadLine());
@@ -148,6 +148,7 @@ namespace RFNEet {
 			new Thread(() => {
 				while (true) {
 					TcpClient c = listener.AcceptTcpClient();
+					c.NoDelay = true;
 					new Thread(() => serve(c)) { IsBackground = true }.Start();
 				}
 			}) { IsBackground = true }.Start();
