@@ -121,8 +121,10 @@ namespace RFNEet {
 				if (op == "i") {
 					CommRemoteObject n = onNewObject(d);
 					if (n != null) add(n, d.pid, d.oid);
-				} else if (o == null) {
-				} else if (op == "r") {
+					continue;
+				}
+				if (o == null) continue;
+				if (op == "r") {
 					o.removed = true;
 					o.onRemoved(d);
 				} else {
