@@ -15,10 +15,10 @@ public class AiFakePlayer : CommRemoteAi
 	public string nickname = "AiFakePlayer";
 	bool shooting;
 	UnityEngine.Vector2 moveV = UnityEngine.Vector2.zero;
-	Quaternion rote = Quaternion.identity;
+	Quaternion turretRotation = Quaternion.identity;
 	internal FakePlayerInfo info;
 	FakePlayerDecider decider;
-	Action<AiFakePlayer> onFakePlayerDesory = new Action<AiFakePlayer>(a => {});
+	Action<AiFakePlayer> onFakePlayerDestroy = new Action<AiFakePlayer>(a => {});
 	internal int score;
 	internal ModelBundle modelBundle;
 	public UnityEngine.Vector3 p = UnityEngine.Vector3.zero;
@@ -43,21 +43,21 @@ public class AiFakePlayer : CommRemoteAi
 	}
 	private void Start(){
 		player().SwitchWeapon(player().weaponID);
-		player().SetDestroyCallback(onDestoyed);
+		player().SetDestroyCallback(onDestroyed);
 	}
 
 	internal bool restarted = false;
-	private void  onDestoyed(UnitPlayer up) {
+	private void  onDestroyed(UnitPlayer up) {
 		UnitType type = TDSUtility.getUnitType(up);
 		if(type == UnitType.SelfPlayer){
 			// Random.Range with ints excludes the max, so with the defaults the reward is 10 to
 			// 59.
-			var econ = UnityEngine.Random.Range(minGainExp, minGainExp + gainExpRange);
-			up.GainExp(econ);
+			var gainedExp = UnityEngine.Random.Range(minGainExp, minGainExp + gainExpRange);
+			up.GainExp(gainedExp);
 			up.GetComponent<LocalTank>().killOne();
 			// Score is scaled from the same draw as the exp, so a proportion of 0 gives exp but no
 			// score.
-			GameControl.GainScore((int)(econ * playerGotScoreProportion));
+			GameControl.GainScore((int)(gainedExp * playerGotScoreProportion));
 		} else if (type == UnitType.FakePlayer){
 			AiFakePlayer fp = up.GetComponent<AiFakePlayer>();
 			if(fp != null){
@@ -69,7 +69,7 @@ public class AiFakePlayer : CommRemoteAi
 	/// Damage from a fake player's own attack on a target is scaled by config; real players use a
 	/// separate rate from other sources.
 	/// </summary>
-	internal override float attckDamgeToOtherFunc (AttackInstance a, float f, float hp)
+	internal override float attackDamageToOtherFunc (AttackInstance a, float f, float hp)
 	{
 		UnitType type = TDSUtility.getUnitType(a.srcUnit);
 		if(type == UnitType.SelfPlayer || type == UnitType.OpponentPlayer){
@@ -86,7 +86,7 @@ public class AiFakePlayer : CommRemoteAi
 		fire();
 	}
 	internal void setFireCmd(bool shooting, Quaternion q){
-		this.rote = q;
+		this.turretRotation = q;
 		this.shooting = shooting;
 		// Every change is posted right away, so the fire DTO also carries the current position and
 		// score.
@@ -94,20 +94,20 @@ public class AiFakePlayer : CommRemoteAi
 	}
 	private void postFireCmd(){
 		FakePlayerFireDto dto = new FakePlayerFireDto();
-		dto.q = new QuaternionDto(rote);
+		dto.q = new QuaternionDto(turretRotation);
 		dto.shooting = shooting;
 		dto.score = score;
 		dto.pos = new Pos(transform.position);
 		post(dto);
 	}
-	internal void setOnFakePlayerDestory(Action<AiFakePlayer> onFakePlayerDesory){
-		this.onFakePlayerDesory = onFakePlayerDesory;
+	internal void setOnFakePlayerDestroy(Action<AiFakePlayer> onFakePlayerDestroy){
+		this.onFakePlayerDestroy = onFakePlayerDestroy;
 	}
 	private void fire(){
 		// Only fires when CanFire returns 0; the turret is turned just before firing so the shot
 		// follows the synced rotation.
 		if(shooting && player().CanFire() == 0){
-			player().turretObj.rotation = rote;
+			player().turretObj.rotation = turretRotation;
 			player().FireWeapon();
 		}
 	}
@@ -138,7 +138,7 @@ public class AiFakePlayer : CommRemoteAi
 		// Keeps the local height, since positions are synced only on the ground plane.
 		transform.position = dto.pos.toVector3(transform.position.y);
 		shooting = dto.shooting;
-		this.rote = dto.q.toQuaternion();
+		this.turretRotation = dto.q.toQuaternion();
 		this.score = dto.score;
 	}
 	private void syncMove(RemoteData s){
@@ -164,7 +164,7 @@ public class AiFakePlayer : CommRemoteAi
 	private void OnDestroy(){
 		// Posts removal to other clients before the destroy callback runs.
 		this.postRemoveSelf(null);
-		onFakePlayerDesory(this);
+		onFakePlayerDestroy(this);
 	}
 }
 public class AiFireDto : RemoteData{
@@ -181,7 +181,7 @@ public class AiFireDto : RemoteData{
 public class AiIdleNav{
 	private UnitAI ai;
 	private bool attacked;
-	private Unit attachSrc;
+	private Unit attacker;
 	internal AiIdleNav(Unit ai){
 		this.ai = ((UnitAI)ai);
 		this.ai.idleAction = new Action<UnitAI>(onAiIdle);
@@ -191,14 +191,14 @@ public class AiIdleNav{
 	private float onAttacked (AttackInstance attInstance, float damage, float hitPoint)
 	{
 		attacked = true;
-		attachSrc = attInstance.srcUnit;
+		attacker = attInstance.srcUnit;
 		return damage;
 	}
 
 	private void onAiIdle(UnitAI uai){
 		UnityEngine.Vector3 goal = UnityEngine.Vector3.zero;
-		if(attacked && attachSrc != null && !attachSrc.IsDestroyed()){
-			goal = attachSrc.transform.position;
+		if(attacked && attacker != null && !attacker.IsDestroyed()){
+			goal = attacker.transform.position;
 		} else {
 			// Clears the attacked flag so a dead or missing attacker is dropped for good.
 			attacked = false;

@@ -13,14 +13,14 @@ public class LuckyDrawStick{
 public class AiSpawer : MonoBehaviour {
 	public List<LuckyDrawStick> luckyDrawStick;
 	internal RandomPlaceBorner points;
-	LuckyDrawer<string> luckydrawr = new LuckyDrawer<string>();
+	LuckyDrawer<string> luckyDrawer = new LuckyDrawer<string>();
 	Dictionary<string, Unit> nameMap = new Dictionary<string, Unit>();
 
 	public void Awake(){
 		points = FindObjectOfType<RandomPlaceBorner>();
 		// Duplicate stick names throw in Dictionary.Add; a null list throws here too.
 		foreach(var s in luckyDrawStick){
-			luckydrawr.add(s.name, s.count);
+			luckyDrawer.add(s.name, s.count);
 			nameMap.Add(s.name, s.aiPrefab);
 		}
 	}
@@ -28,11 +28,11 @@ public class AiSpawer : MonoBehaviour {
 	/// Picks the prefab by weighted draw, so a stick with a larger count spawns more often.
 	/// </summary>
 	public T create<T>(Vector3 pos) where T : SyncObject {
-		string nextKey = luckydrawr.draw();
+		string nextKey = luckyDrawer.draw();
 		return this.create<T>(nextKey, pos);
 	}
 	public string randomKey(){
-		return luckydrawr.draw();
+		return luckyDrawer.draw();
 	}
 	public T create<T>(string uaName, Vector3 pos) where T : SyncObject {
 		// Throws KeyNotFoundException for a name not in the sticks.
@@ -72,7 +72,7 @@ public class CommRemoteAi : CommRemoteObject
 		// Every 3 s after a 3 s delay; syncPos only posts on the creating client.
 		InvokeRepeating("syncPos", syncTime, syncTime);
 
-		ua.addAttckFunc(attckDamgeFunc);
+		ua.addAttckFunc(attackDamageFunc);
 	}
 
 	internal virtual Unit getUnitComponent ()
@@ -91,19 +91,19 @@ public class CommRemoteAi : CommRemoteObject
 		return go.layer != TDS.GetLayerPlayer() && fp == null;
 	}
 
-	private float attckDamgeFunc (AttackInstance a, float f, float hp)
+	private float attackDamageFunc (AttackInstance a, float f, float hp)
 	{
 		UnitType type = TDSUtility.getUnitType(a.srcUnit);
 		// Hits from the local player set HP on every client through the damage DTO; lethal hits
 		// post nothing.
 		if(type == UnitType.SelfPlayer){
-			postDamgeDto(hp-f);
+			postDamageDto(hp-f);
 			return f;
 		}
-		return attckDamgeToOtherFunc(a, f, hp);
+		return attackDamageToOtherFunc(a, f, hp);
 	}
 
-	internal virtual float attckDamgeToOtherFunc (AttackInstance a, float f, float hp)
+	internal virtual float attackDamageToOtherFunc (AttackInstance a, float f, float hp)
 	{
 		if(a.srcUnit != null && a.srcUnit.GetComponent<AiFakePlayer>() != null){
 			return f * 0.5f;
@@ -113,7 +113,7 @@ public class CommRemoteAi : CommRemoteObject
 		return 0;
 	}
 
-	private void postDamgeDto(float finalHP){
+	private void postDamageDto(float finalHP){
 		if(finalHP > 0){
 			AiDamgeDto dto = new AiDamgeDto();
 			dto.hp = finalHP;
@@ -154,11 +154,11 @@ public class CommRemoteAi : CommRemoteObject
 			syncPos(s);
 			break;
 		case Tag.AiDamge:
-			syncAttckDamge(s);
+			syncAttackDamage(s);
 			break;
 		}
 	}
-	private void syncAttckDamge(RemoteData s){
+	private void syncAttackDamage(RemoteData s){
 		AiDamgeDto dto = s.to<AiDamgeDto>();
 		ua.hitPoint = dto.hp;
 		this.transform.position = dto.pos.toVector3(transform.position.y);

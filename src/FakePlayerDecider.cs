@@ -16,14 +16,14 @@ public class FakePlayerDecider:MonoBehaviour{
     private UnitPlayer player;
     private AiFakePlayer afp;
     private float startAt;
-    private bool ownered;
+    private bool owned;
     public float alertCollisionSensitive = 10;
     Vector3 moveGoal = Vector3.zero;
 
     /// <summary>
     /// Huge starting values force a decision on the first owned frame.
     /// </summary>
-    float _goalCuntdown  = 9999999f;
+    float _goalCountDown  = 9999999f;
     float _moveCountDown = 9999999f;
     float _shootCountDown= 9999999f;
 
@@ -47,8 +47,8 @@ public class FakePlayerDecider:MonoBehaviour{
 		if(this.afp != null && this.afp.isOwner()){
             this.setupOwner(true);
             this.updateState();
-            this.cuountDownDecideGoal();
-            this.cuountDownDecideMoveV();
+            this.countDownDecideGoal();
+            this.countDownDecideMoveV();
             this.countDownDecideShoot();
         } else {
             this.setupOwner(false);
@@ -58,7 +58,7 @@ public class FakePlayerDecider:MonoBehaviour{
     {
         // Starts routines only when ownership changes, so repeated calls don't stack
         // InvokeRepeating.
-        if (v != this.ownered)
+        if (v != this.owned)
         {
             if (v)
             {
@@ -70,7 +70,7 @@ public class FakePlayerDecider:MonoBehaviour{
             {
                 base.CancelInvoke();
             }
-            this.ownered = v;
+            this.owned = v;
         }
     }
 
@@ -134,12 +134,12 @@ public class FakePlayerDecider:MonoBehaviour{
         }
     }
 
-    private void cuountDownDecideGoal() {
-        if(this._goalCuntdown > getGoalRateByState()){
-            this._goalCuntdown = 0f;
+    private void countDownDecideGoal() {
+        if(this._goalCountDown > getGoalRateByState()){
+            this._goalCountDown = 0f;
             this.decideMoveGoal();
         }
-        this._goalCuntdown += Time.deltaTime;
+        this._goalCountDown += Time.deltaTime;
     }
 
     private void decideMoveGoal(){
@@ -156,7 +156,7 @@ public class FakePlayerDecider:MonoBehaviour{
 		}
     }
 
-    private void cuountDownDecideMoveV()
+    private void countDownDecideMoveV()
     {
         if (this._moveCountDown > getMoveVRate())
         {

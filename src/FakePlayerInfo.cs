@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class FakePlayerInfo : object{
 	public string name;
-	public UnityEngine.Vector3 vector3;
+	public UnityEngine.Vector3 position;
 	public ModelBundle mb;
 	public string nickname;
 	public int weaponId;

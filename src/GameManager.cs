@@ -53,7 +53,7 @@ public class GameManager : MonoBehaviour {
 		for(int i = 0; i < fakePlayerCount; i++){
 			FakePlayerInfo info = new FakePlayerInfo();
 			info.name = fakePlayerSpawer.randomKey();
-			info.vector3 = randomPos();
+			info.position = randomPos();
 			info.mb = new ModelBundle { id = i };
 			info.nickname = "Bot" + i;
 			infos.Add(info);
@@ -72,7 +72,7 @@ public class GameManager : MonoBehaviour {
 		return RandomPlaceBorner.getInstance().getRandomTransform().position;
 	}
 	private void spawnFakePlayer(FakePlayerInfo info){
-		AiFakePlayer afp = fakePlayerSpawer.create<AiFakePlayer>(info.name, info.vector3);
+		AiFakePlayer afp = fakePlayerSpawer.create<AiFakePlayer>(info.name, info.position);
 		// The first spawn keeps the prefab's weapon.
 		if(info._afp is null){
 			info.weaponId = afp.GetComponent<UnitPlayer>().weaponID;
@@ -81,11 +81,11 @@ public class GameManager : MonoBehaviour {
 		info._afp = afp;
 		info.restarted = true;
 		afp.info = info;
-		afp.setOnFakePlayerDestory(onFakePlayerDestory);
+		afp.setOnFakePlayerDestroy(onFakePlayerDestroy);
 		sc.inject(afp);
 		Debug.Log("spawned fake player " + afp.oid + " " + info.nickname);
 	}
-	private void onFakePlayerDestory(AiFakePlayer afp){
+	private void onFakePlayerDestroy(AiFakePlayer afp){
 		afp.info.score = afp.score;
 		afp.info.restarted = false;
 		afp.info.restartAt = Time.time + restartDelay;

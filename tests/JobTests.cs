@@ -211,7 +211,7 @@ public class JobTests {
 		Assert.True(run(3, () => (bool)get(f, "shooting")));
 		near.transform.position = new Vector3(23, 0, 0);
 		Assert.True(run(1, () => !(bool)get(f, "shooting")));
-		Assert.Equal(0.7071f, ((Quaternion)get(f, "rote")).y, 3);
+		Assert.Equal(0.7071f, ((Quaternion)get(f, "turretRotation")).y, 3);
 
 		foreach (string name in new[] { "Environment", "Rock" }) {
 			GameObject g = new GameObject(name);
