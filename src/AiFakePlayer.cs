@@ -18,7 +18,7 @@ public class AiFakePlayer : CommRemoteAi
 	Quaternion turretRotation = Quaternion.identity;
 	internal FakePlayerInfo info;
 	FakePlayerDecider decider;
-	Action<AiFakePlayer> onFakePlayerDestroy = new Action<AiFakePlayer>(a => {});
+	Action<AiFakePlayer> onFakePlayerDestroy = a => {};
 	internal int score;
 	internal ModelBundle modelBundle;
 	public UnityEngine.Vector3 p = UnityEngine.Vector3.zero;
@@ -184,7 +184,7 @@ public class AiIdleNav{
 	private Unit attacker;
 	internal AiIdleNav(Unit ai){
 		this.ai = ((UnitAI)ai);
-		this.ai.idleAction = new Action<UnitAI>(onAiIdle);
+		this.ai.idleAction = onAiIdle;
 		this.ai.addAttckFunc(onAttacked);
 	}
 

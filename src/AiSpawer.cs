@@ -43,7 +43,7 @@ public class AiSpawer : MonoBehaviour {
 	}
 
 	private T create<T>(Unit ua, Vector3 pos) where T : SyncObject{
-		Unit newA = Instantiate(ua, pos, Quaternion.identity) as TDSTK.Unit;
+		Unit newA = Instantiate(ua, pos, Quaternion.identity);
 		setupPostAi(newA);
 		// The sync component is added after Instantiate and setupPostAi, so the prefab itself
 		// carries none.
@@ -171,8 +171,7 @@ public class CommRemoteAi : CommRemoteObject
 			QueryUtils qu = GameManager.getInstance().sc.queryUitls;
 			var target = qu.findObject(dto.tpid, dto.toid);
 			if(target != null){
-				Unit u = target.GetComponent<Unit>();
-				ua.target = u;
+				ua.target = target.GetComponent<Unit>();
 			} else {
 				ua.target = null;
 			}

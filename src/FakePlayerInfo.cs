@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Plain data holder; the _afp link and restart fields are internal only.
 /// </summary>
-public class FakePlayerInfo : object{
+public class FakePlayerInfo {
 	public string name;
 	public UnityEngine.Vector3 position;
 	public ModelBundle mb;
@@ -13,7 +13,4 @@ public class FakePlayerInfo : object{
 	internal AiFakePlayer _afp;
 	internal bool restarted;
 	internal float restartAt;
-
-	public FakePlayerInfo(){
-	}
 }

@@ -15,7 +15,7 @@ public class PlayerUiOverlayManager : MonoBehaviour {
 	}
 
 	public void create<T>(Unit player) where T : PlayerOverlay {
-		GameObject obj = GameObject.Instantiate(overlayPrefab) as GameObject;
+		GameObject obj = GameObject.Instantiate(overlayPrefab);
 		T uoverlay = obj.AddComponent<T>();
 		uoverlay.gameObject.SetActive(true);
 		uoverlay.transform.parent = this.transform;
