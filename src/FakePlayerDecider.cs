@@ -11,7 +11,7 @@ public class FakePlayerDecider:MonoBehaviour{
         FindTarget,
         Collision
     }
-    private FakePlayerDecider.State state;
+    private State state;
 
     private UnitPlayer player;
     private AiFakePlayer afp;
@@ -33,7 +33,7 @@ public class FakePlayerDecider:MonoBehaviour{
     }
     public void init(AiFakePlayer afp){
         this.afp = afp;
-        this.player.addAttckFunc(new Unit.AttckFunc(this.onAttckFunc));
+        this.player.addAttckFunc(this.onAttckFunc);
     }
     private float onAttckFunc(AttackInstance a, float damage, float hitPoint)
     {
@@ -62,13 +62,13 @@ public class FakePlayerDecider:MonoBehaviour{
         {
             if (v)
             {
-                base.InvokeRepeating("routineFindTarget", 0.7f, 2.5f);
-                base.InvokeRepeating("alertBoundary", 2f, 3f);
+                InvokeRepeating("routineFindTarget", 0.7f, 2.5f);
+                InvokeRepeating("alertBoundary", 2f, 3f);
 				InvokeRepeating("routineScorePlus", 5,3);
             }
             else
             {
-                base.CancelInvoke();
+                CancelInvoke();
             }
             this.owned = v;
         }
@@ -85,9 +85,9 @@ public class FakePlayerDecider:MonoBehaviour{
     {
         // Looks ahead moveV times the sensitivity (unit step of 1 → 10 units); if that leaves the
         // boundary, the goal is set in the opposite direction.
-        Vector2 pos = GlobalMethod.convert2D(base.transform.position) + afp.getMoveV() * alertCollisionSensitive;
+        Vector2 pos = GlobalMethod.convert2D(transform.position) + afp.getMoveV() * alertCollisionSensitive;
         if (!GlobalMethod.containsBoundary(pos)){
-            this.moveGoal = base.transform.position - GlobalMethod.convert3D(afp.getMoveV() * alertCollisionSensitive, base.transform.position.y);
+            this.moveGoal = transform.position - GlobalMethod.convert3D(afp.getMoveV() * alertCollisionSensitive, transform.position.y);
             // Forces a new move vector on the next Update.
             this._moveCountDown = 9999999f;
         }
@@ -120,9 +120,8 @@ public class FakePlayerDecider:MonoBehaviour{
 			this.afp.setFireCmd(false, Quaternion.identity);
 			return;
 		}
-        Quaternion q = Quaternion.LookRotation(this.player.target.transform.position - base.transform.position, Vector3.up);
-        Vector3 vector = this.player.target.transform.position - base.transform.position;
-        float dist = Vector3.Distance(this.player.target.transform.position, base.transform.position);
+        Quaternion q = Quaternion.LookRotation(this.player.target.transform.position - transform.position, Vector3.up);
+        float dist = Vector3.Distance(this.player.target.transform.position, transform.position);
         // Fires within 110% of weapon range; beyond it only aims.
         if (dist < this.player.getCurrentWeapon().range * 1.1f)
         {
@@ -168,7 +167,7 @@ public class FakePlayerDecider:MonoBehaviour{
 
     private void decideMoveV()
     {
-        Vector3 moveTo = this.moveGoal - base.transform.position;
+        Vector3 moveTo = this.moveGoal - transform.position;
         Vector2 v = new Vector2(moveTo.x, moveTo.z);
         // Diagonal moves come in only about a quarter of the time; otherwise one axis is picked
         // with odds equal to its share of the distance, e.g. (3, 1) goes along x 75% of the time.
@@ -191,8 +190,7 @@ public class FakePlayerDecider:MonoBehaviour{
         else
         {
             float all = Mathf.Abs(v.x) + Mathf.Abs(v.y);
-            float tmpX = Mathf.Abs(v.x) / all;
-            if (Random.value <= tmpX)
+            if (Random.value <= Mathf.Abs(v.x) / all)
             {
                 this.afp.setMoveV(new Vector2(Mathf.Clamp(v.x, -1f, 1f), 0f));
             }
@@ -209,14 +207,14 @@ public class FakePlayerDecider:MonoBehaviour{
         // collision exit.
         if (!"Environment".Equals(collision.collider.name))
         {
-            this.state = FakePlayerDecider.State.Collision;
+            this.state = State.Collision;
         }
     }
     private void OnCollisionExit(Collision collision)
     {
         if (!"Environment".Equals(collision.collider.name))
         {
-            this.state = FakePlayerDecider.State.Idle;
+            this.state = State.Idle;
         }
     }
 
@@ -235,7 +233,7 @@ public class FakePlayerDecider:MonoBehaviour{
             retUnit = u;
         }
         // Looks out to 1.7 times weapon range, wider than firing range.
-        Collider[] colliders = Physics.OverlapSphere(base.transform.position, this.player.getCurrentWeapon().range * 1.7f);
+        Collider[] colliders = Physics.OverlapSphere(transform.position, this.player.getCurrentWeapon().range * 1.7f);
         for (int i = 0; i < colliders.Length; i++)
         {
             Unit foundUnit = colliders[i].GetComponent<Unit>();
@@ -259,17 +257,16 @@ public class FakePlayerDecider:MonoBehaviour{
     private int getPriority(Unit u, bool original = false)
     {
         int priority = 0;
-        priority += ((!original) ? 0 : 200);
-        float dist = Vector3.Distance(u.transform.position, base.transform.position);
+        priority += original ? 200 : 0;
+        float dist = Vector3.Distance(u.transform.position, transform.position);
         // Closer is better: at 10 units this adds 240, and past 50 units it goes negative.
         priority += 300 - (int)(dist * 6f);
-        priority += ((!this.isChase()) ? 0 : 200);
-        priority += ((!GlobalMethod.isRealPlayer(u)) ? 0 : ModeConfigs.i().config.fakePlayerHitRealPlayerPoint);
+        priority += this.isChase() ? 200 : 0;
+        priority += GlobalMethod.isRealPlayer(u) ? ModeConfigs.i().config.fakePlayerHitRealPlayerPoint : 0;
         
 
-        if (u is UnitPlayer)
+        if (u is UnitPlayer up)
         {
-            UnitPlayer up = (UnitPlayer)u;
             if (up.IsInvincible())
             {
                 // An invincible player is never picked over anything with a score of 0 or above.
@@ -296,26 +293,26 @@ public class FakePlayerDecider:MonoBehaviour{
     }
 
     private void updateState(){
-        if(this.state == FakePlayerDecider.State.Collision){
+        if(this.state == State.Collision){
             return;
         }
         if(this.player.target == null){
-            this.state = FakePlayerDecider.State.Idle;
+            this.state = State.Idle;
         } else{
-            this.state = FakePlayerDecider.State.FindTarget;
+            this.state = State.FindTarget;
         }
     }
 
 
     private float getMoveVRate(){
         switch(this.state){
-            case FakePlayerDecider.State.Idle:{
+            case State.Idle:{
                 return UnityEngine.Random.Range(2, 3.5f);
             }
-            case FakePlayerDecider.State.FindTarget:{
+            case State.FindTarget:{
                 return UnityEngine.Random.Range(0.35f, 1f);
             }
-            case FakePlayerDecider.State.Collision:{
+            case State.Collision:{
                 return UnityEngine.Random.Range(0.35f, 0.5f);
             }
             default:{
@@ -328,13 +325,13 @@ public class FakePlayerDecider:MonoBehaviour{
     /// </summary>
     private float getGoalRateByState(){
         switch(this.state){
-            case FakePlayerDecider.State.Idle:{
+            case State.Idle:{
                 return 16f;
             }
-            case FakePlayerDecider.State.FindTarget:{
+            case State.FindTarget:{
                 return 5f;
             }
-            case FakePlayerDecider.State.Collision:{
+            case State.Collision:{
                 return 2f;
             }
             default:{
